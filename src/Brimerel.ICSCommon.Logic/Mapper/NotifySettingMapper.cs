@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using Brimerel.Adapt.Logic.ServiceModels;
+using Brimerel.ICSCommon.Model.Inst;
+using Brimerel.ICSCommon.Model.Security;
+
+namespace Brimerel.ICSCommon.Logic.Mapper
+{
+    public static class NotifySettingMapper
+    {
+        public static InstrumentNotifySettingsSM ToNotifySettingSM(this InstrumentNotifySettings addNotifySetting, System.Collections.Generic.List<UserNotificationSettingSM> userSetting)
+        {
+            return new InstrumentNotifySettingsSM
+            {
+                DeviceId = addNotifySetting.DeviceId,
+                Settings = userSetting
+            };
+        }
+
+        public static UserNotificationSettingSM ToUserNotificationSettingSM(this UserNotificationSetting addUserSetting, bool? notifyStatus)
+        {
+            var userNotificationSetting = new UserNotificationSettingSM
+            {
+                Email = addUserSetting.Email.ToLower(),
+                ErrorEvent = addUserSetting.ErrorEvent,
+                SequenceCompleteEvent = addUserSetting.SequenceCompleteEvent,
+                ServiceBundleCompleteEvent = addUserSetting.ServiceBundleCompleteEvent
+            };
+
+            if (notifyStatus.HasValue)
+            {
+                if (notifyStatus.Value)
+                {
+                    userNotificationSetting.Status = NotifyStatus.Unsubscribed;
+                }
+                else
+                {
+                    userNotificationSetting.Status = NotifyStatus.Subscribed;
+                }
+            }
+            else
+                userNotificationSetting.Status = NotifyStatus.Unknown;
+
+            return userNotificationSetting;
+        }
+
+        public static void IsAdmin(InstrumentNotifySettingsSM sm, InstSecurityAdapt instSecurity)
+        {
+            if (instSecurity == null || sm == null)
+            {
+                return;
+            }
+
+            foreach (var s in sm.Settings)
+            {
+                s.IsAdmin = instSecurity.Users.FirstOrDefault(m => m != null && String.Equals(s.Email, m.UserName, StringComparison.OrdinalIgnoreCase))?.UserRole == InstIconUserRole.Administrator;
+            }
+        }
+    }
+}

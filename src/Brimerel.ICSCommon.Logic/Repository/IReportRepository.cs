@@ -1,0 +1,7 @@
+namespace Brimerel.ICSCommon.Logic.Repository
+{
+    public interface IReportRepository
+    {
+        void UpdateCloudConnectivity(string deviceId);
+    }
+}

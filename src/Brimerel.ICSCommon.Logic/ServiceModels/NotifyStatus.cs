@@ -1,0 +1,9 @@
+namespace Brimerel.Adapt.Logic.ServiceModels
+{
+    public enum NotifyStatus
+    {
+        Unknown = 0,
+        Subscribed = 1,
+        Unsubscribed = 2
+    }
+}

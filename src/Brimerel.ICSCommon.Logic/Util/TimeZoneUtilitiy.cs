@@ -1,0 +1,68 @@
+namespace Brimerel.ICSCommon.Logic.Util
+{
+    using System;
+    using System.Globalization;
+
+    using NodaTime;
+    using NodaTime.TimeZones;
+
+    using TimeZoneConverter;
+
+
+    /// <summary>
+    /// Converts UTC time and Instrument Timezone to Local time on the Instrument
+    /// </summary>
+    public class TimeZoneUtilitiy : ITimeZoneUtilitiy
+    {
+        public TimeZoneUtilitiy()
+        {
+        }
+
+        public string ConvertToLocalDate(string timeZoneId, DateTime unixTimeStamp)
+        {
+            if (!TZConvert.KnownIanaTimeZoneNames.Contains(timeZoneId))
+            {
+                timeZoneId = TZConvert.WindowsToIana(timeZoneId);
+            }
+
+            var tzi = DateTimeZoneProviders.Tzdb[timeZoneId];
+            var time = Instant.FromDateTimeUtc(unixTimeStamp).InZone(tzi).LocalDateTime;
+            var clz = tzi.AtLeniently(time);
+
+            return clz.Date.ToString(@"yyyyMMdd", new DateTimeFormatInfo());
+        }
+
+        public DateTime ConvertToLocalTime(string timeZoneId, DateTime unixTimeStamp)
+        {
+            if (!TZConvert.KnownIanaTimeZoneNames.Contains(timeZoneId))
+            {
+                timeZoneId = TZConvert.WindowsToIana(timeZoneId);
+            }
+
+            var tzi = DateTimeZoneProviders.Tzdb[timeZoneId];
+            var time = Instant.FromDateTimeUtc(unixTimeStamp).InZone(tzi).LocalDateTime;
+            return new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second);
+
+        }
+
+        /// <summary>
+        /// Gets the current zone abbreviation for a Windows Timezone Id
+        /// </summary>
+        /// <param name="TimeZoneId">Windows Timezone Id</param>
+        public string GetTimeZoneAbbreviation(string TimeZoneId)
+        {
+            var tzmp = TzdbDateTimeZoneSource.Default;
+            string id;
+            tzmp.WindowsMapping.PrimaryMapping.TryGetValue(TimeZoneId, out id);
+
+            if (id != null)
+            {
+                id = tzmp.CanonicalIdMap[id];
+                var instant = SystemClock.Instance.GetCurrentInstant();
+                return DateTimeZoneProviders.Tzdb[id].GetZoneInterval(instant).Name;
+            }
+
+            return id;
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using Brimerel.ICSCommon.Model.Inst;
+using Brimerel.Adapt.Logic.ServiceModels;
+using Brimerel.ICSCommon.Logic.Mapper;
+using Brimerel.Adapt.BaseModel;
+using Brimerel.ICSCommon.Logic.JobQueue;
+using System.Threading.Tasks;
+using Brimerel.Adapt.Logic.ServiceModels.Commands;
+using Brimerel.ICSCommon.Model.Enums;
+using Brimerel.ICSCommon.Model.Basic;
+using Brimerel.ICSCommon.Model.Commands;
+using Brimerel.ICSCommon.Model.Security;
+using Brimerel.ICSCommon.Dal.MongoDal;
+using Brimerel.ICSCommon.ApiClient;
+using TFC.SDK.AMP.Model;
+using Brimerel.ICSCommon.Model.Core;
+
+namespace Brimerel.ICSCommon.Logic.Repository {
+    [ExpectedCodeCoverage(CoverageLevel.None)]
+    public class NotifyRepository : INotifyRepository {
+        readonly IEmailHelper _emailHelper;
+        readonly IInstrumentInfoDal _infoDal;
+        readonly INotifySettingsDal _notifySettingsDal;
+        readonly ITFCSDKFactory _tfcSdkClient;
+        readonly IInstSecurityIconRepository _securityRepository;
+
+        public NotifyRepository(IEmailHelper emailHelper, IInstrumentInfoDal infoDal, INotifySettingsDal notifySettingsDal, ITFCSDKFactory tfcSdkClient, IInstSecurityIconRepository securityRepository) {
+            _emailHelper = emailHelper;
+            _infoDal = infoDal;
+            _notifySettingsDal = notifySettingsDal;
+            _tfcSdkClient = tfcSdkClient;
+            _securityRepository = securityRepository;
+        }
+
+        public InstrumentNotifySettingsSM GetNotifySettingDetail(string deviceId) {
+            InstrumentNotifySettings notifySettingEntry = null;
+
+            notifySettingEntry = _notifySettingsDal.GetNotifySettingsByDeviceId(deviceId);
+
+            if (notifySettingEntry == null) return null;
+
+            var notifySettingsList = new List<UserNotificationSettingSM>();
+                
+            for (var i = 0; i < notifySettingEntry.Settings.Count; i++) {
+                UserInfoRequest request = new UserInfoRequest {Username = notifySettingEntry.Settings[i].Email};
+                Task<TFC.SDK.AMP.Model.UserInfoResponse> response = _tfcSdkClient.GetAMPClientSystem().GetUserDetailsV3SystemApiAsync(request);
+                TFC.SDK.NM.INotificationManagerAsync notificationManagerAsync = _tfcSdkClient.GetNMClientSSO(response.Result.PrincipalId);
+                try {
+                    Task<TFC.SDK.NM.Model.UserEmailSubscriptionResponse> emailSubscription = notificationManagerAsync.GetEmailSubscriptionAsync();
+                    if (emailSubscription != null) {
+                        notifySettingsList.Add(NotifySettingMapper.ToUserNotificationSettingSM(notifySettingEntry.Settings[i], emailSubscription.Result.Status));
+                    }
+                } catch (Exception) {
+                    TFC.SDK.NM.Model.UserEmailSubscriptionResponse emailSubscription = new TFC.SDK.NM.Model.UserEmailSubscriptionResponse();
+                    emailSubscription.EmailAddress = notifySettingEntry.Settings[i].Email;
+                    emailSubscription.Status = new bool?();
+                    notifySettingsList.Add(NotifySettingMapper.ToUserNotificationSettingSM(notifySettingEntry.Settings[i], emailSubscription.Status));
+                }
+            }
+
+            InstrumentNotifySettingsSM notifySettings = NotifySettingMapper.ToNotifySettingSM(notifySettingEntry, notifySettingsList);
+            var instSecurityRepository = _securityRepository.GetInstSecurityFromMongoDbByDeviceId(deviceId);
+            NotifySettingMapper.IsAdmin(notifySettings, instSecurityRepository);
+            return notifySettings;
+        }
+
+        public bool AddNotifySettings(string deviceId, string userName, bool sendEmailStatus) {
+            userName = userName.ToLower();
+            if(!_notifySettingsDal.CheckUserEntryForDevice(deviceId, userName)) {
+               _notifySettingsDal.AddNotifySettings(deviceId, new List<UserNotificationSetting> {
+                 new UserNotificationSetting() {
+                   Email = userName,
+                   ErrorEvent = NotifyScope.AllRecipients,
+                   SequenceCompleteEvent = NotifyScope.AllRecipients,
+                   ServiceBundleCompleteEvent = NotifyScope.AllRecipients,
+                   ServiceBundleErrorEvent = NotifyScope.AllRecipients
+                }
+             });
+             if (sendEmailStatus) {
+                 BaseResult sendEmailRet = new BaseResult();
+                 SendTestEmailNewSM sendEmailInfoNew = new SendTestEmailNewSM();
+                 sendEmailInfoNew.DeviceId = deviceId;
+                 sendEmailInfoNew.UserId = userName;
+                 SendTestEmail(sendEmailInfoNew, sendEmailRet);
+             }
+             return true;
+          }
+          return false;
+       }
+
+        public bool UpdateNotifySettings(string deviceId, UserNotificationSetting setting) {
+            if(string.IsNullOrEmpty(setting.PrincipalId)) {
+                var response = _tfcSdkClient.GetAMPClientSystem();
+                if(response != null) {
+                    Task<TFC.SDK.AMP.Model.UserDetailsResponse> request = response.GetUserDetailsByNameAsync(setting.Email);
+                    if(request.Result != null) {
+                        setting.PrincipalId = request.Result.PrincipalId;
+                    }
+                }
+            }
+            _notifySettingsDal.UpdateUserNotifySetting(deviceId, setting);
+            return true;
+        }
+
+        public bool RemoveNotifiedEmail(string deviceId, string userId) {
+            _notifySettingsDal.RemoveUserFromNotifySetting(deviceId, userId);
+            return true;
+        }
+
+        public void SendTestEmail(SendTestEmailNewSM sendTestEmailSm, BaseResultRoot retEmail) {
+            Task<BaseResult<NullResult>> response = _emailHelper.SendTestEmail(sendTestEmailSm);
+            retEmail.IsSuccess = response.Result.IsSuccess;
+            if (!response.Result.IsSuccess) {
+                retEmail.Error = response.Result.Error;
+            }
+        }
+
+        public List<string> GetEmailRecipientsForNotificationType(NotificationType notificationType, string SubmittedBy, string deviceId) {
+            List<string> notifyList = new List<string>();
+            InstrumentNotifySettings notifySettings = _notifySettingsDal.GetNotifySettingsByDeviceId(deviceId);
+            if (notifySettings != null && notifySettings.Settings.Count > 0) {
+                foreach (UserNotificationSetting notifySetting in notifySettings.Settings) {
+                    if (notificationType == NotificationType.Failure) {
+                        if (notifySetting.ErrorEvent == NotifyScope.SequenceOwner_Admin && notifySetting.Email == SubmittedBy) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                        else if (notifySetting.ErrorEvent == NotifyScope.AllRecipients) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                    }
+                    else if (notificationType == NotificationType.SequenceComplete) {
+                        if (notifySetting.SequenceCompleteEvent == NotifyScope.SequenceOwner_Admin && notifySetting.Email == SubmittedBy) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                        else if (notifySetting.SequenceCompleteEvent == NotifyScope.AllRecipients) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                    }
+                    else if (notificationType == NotificationType.ServiceBundleComplete) {
+                        if (notifySetting.ServiceBundleCompleteEvent == NotifyScope.SequenceOwner_Admin && notifySetting.Email == SubmittedBy) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                        else if (notifySetting.ServiceBundleCompleteEvent == NotifyScope.AllRecipients) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                    }
+                    else if (notificationType == NotificationType.ServiceBundleFailure) {
+                        if (notifySetting.ServiceBundleErrorEvent == NotifyScope.SequenceOwner_Admin && notifySetting.Email == SubmittedBy) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                        else if (notifySetting.ServiceBundleErrorEvent == NotifyScope.AllRecipients) {
+                            notifyList.Add(notifySetting.Email);
+                        }
+                    }
+                }
+            }
+            return notifyList;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Brimerel.ICSCommon.Model.Inst;
+using Brimerel.ICSCommon.Model.Security;
+using Brimerel.ICSCommon.Model.Core;
+
+namespace Brimerel.ICSCommon.Logic.Repository {
+    public static class ValidatorForNotifySettings {
+        public const string EmailRegex = "\\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\\Z";
+        
+        public static string ValidateSaveNotifyEmail(string deviceId,string userid) {
+            if(!DeviceIdFormat.IsCorrect(deviceId))
+                return ("DeviceId is invalid" );
+            if (userid == null)
+                return ("Invalid email address");
+            if (!Regex.IsMatch(userid,EmailRegex,RegexOptions.IgnoreCase))
+                return (  userid + " is invalid");
+            return null;
+        }
+
+        public static string ValidateUpdateNotifyEmail(string deviceId, UserNotificationSetting setting, string loggedInUserId, InstSecurityAdapt instSecurityRepository) {
+            if(!DeviceIdFormat.IsCorrect(deviceId))
+                return ("DeviceId is invalid" );
+            if(setting == null)
+                return ("settings is null" );
+            if(string.IsNullOrWhiteSpace(loggedInUserId))
+                return ("Username is blank" );
+            if(!Regex.IsMatch(setting.Email,EmailRegex,RegexOptions.IgnoreCase))
+                return ( setting.Email + " is invalid" );
+            if(loggedInUserId != setting.Email && !IsAdmin(deviceId, loggedInUserId, instSecurityRepository))
+                return ("Insufficient privileges. Only Admin can change others' settings." );
+            return null;
+        }
+        private static bool IsAdmin(string deviceId, string loggedInUserId, InstSecurityAdapt instSecurityRepository) {
+            var loggedInUser = instSecurityRepository.Users.Where(m => m.UserName.ToLower() == loggedInUserId.ToLower()).FirstOrDefault();
+            return loggedInUser != null && loggedInUser.UserRole == InstIconUserRole.Administrator;
+        }
+    }
+}

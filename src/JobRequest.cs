@@ -1,0 +1,17 @@
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Hangfire;
+
+namespace Brimerel.ICSCommon.Logic.Scheduler
+{
+    public class JobRequest
+    {
+        public async Task CreateFireandForgetJob<T>(Expression<System.Action<T>> method)
+        {
+            await Task.Factory.StartNew(() =>
+            {
+                BackgroundJob.Enqueue<T>(method);
+            });
+        }
+    }
+}
