@@ -4,7 +4,7 @@ using Hangfire;
 
 namespace Brimerel.ICSCommon.Logic.Scheduler
 {
-    public class JobRequest
+    public class JobRequest : IJobRequest
     {
         public async Task CreateFireandForgetJob<T>(Expression<System.Action<T>> method)
         {

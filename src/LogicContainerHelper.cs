@@ -3,6 +3,7 @@ using Brimerel.ICSCommon.Dal.MongoDal;
 using Brimerel.ICSCommon.Dal.MongoDal.SchemaUpgrade;
 using Brimerel.ICSCommon.Logic.Repository;
 using Brimerel.ICSCommon.Logic.Util;
+using Brimerel.ICSCommon.Util.Logging;
 using Brimerel.ICSCommon.Util.Utility;
 using Brimerel.PlatformServicesSDK.DataManagerApi;
 using Brimerel.PlatformServicesSDK.DeviceConnectApi;
@@ -57,6 +58,7 @@ namespace Brimerel.ICSCommon.Logic.Startup
             }
 
             builder.RegisterType<SimplePlatformLogger>().As<ISimplePlatformLogger>().SingleInstance();
+            builder.RegisterType<AppLogger>().As<IAppLogger>().SingleInstance();
             if (AppConfigValues.Instance.TfcEnvConfiguration == TfcEnvConfigurationType.LocalDev)
             {
                 builder.RegisterType<DMClient>().As<IDMClient>()
@@ -95,6 +97,7 @@ namespace Brimerel.ICSCommon.Logic.Startup
             builder.RegisterType<IconDashboardRepository>().As<IIconDashboardRepository>();
             builder.RegisterType<JobLogger>().As<IJobLogger>();
             builder.RegisterType<InstSecurityIconRepository>().As<IInstSecurityIconRepository>();
+            builder.RegisterType<InstSecurityAdaptRepository>().As<IInstSecurityAdaptRepository>();
             builder.RegisterType<InstrumentRepository>().As<IInstrumentRepository>();
             builder.RegisterType<EmailHelper>().As<IEmailHelper>();
             builder.RegisterType<InstrumentEventsRepository>().As<IInstrumentEventsRepository>();

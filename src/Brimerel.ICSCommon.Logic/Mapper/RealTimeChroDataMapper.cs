@@ -49,7 +49,7 @@ namespace Brimerel.ICSCommon.Logic.Mapper
                 ScanFilter = data.ScanFilter
             };
 
-            var points = data.Points?.Cast<ChroPlotData>().ToList();
+            var points = data.Points;
             dto.Times = new List<float>(points?.Count() ?? 0);
             dto.Intensities = new List<float>(points?.Count() ?? 0);
             if (data.Points != null)

@@ -12,17 +12,14 @@ using TFC.SDK.AMP;
 using TFC.SDK.AMP.Model;
 using TFC.SDK.NM;
 using TFC.SDK.NM.Model;
-using Brimerel.ICSCommon.Dal.Repository;
 using Brimerel.ICSCommon.Model.Signatures;
 using Brimerel.ICSCommon.Model.Inst;
 using Brimerel.Adapt.BaseModel;
 using Brimerel.Adapt.Logic.ServiceModels;
 using Brimerel.ICSCommon.ApiClient;
-using AdaptCustomer = Brimerel.PlatformServicesSDK.Model.Customer;
 using Brimerel.ICSCommon.Util.Logging;
 using System.Linq.Expressions;
 using Brimerel.ICSCommon.Model.Basic;
-using Brimerel.ICSCommon.Model.Inst.Const;
 
 namespace Brimerel.ICSCommon.Logic.Repository
 {
@@ -195,7 +192,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                     messageParameters.Add("Status", instEvent.DetailSequenceActivity.Status.ToString());
                     messageParameters.Add("SampleCount", instEvent.DetailSequenceActivity.SampleCountTotal);
                 }
-                else if (notificationType == NotificationType.SequenceError)
+                else if (notificationType == NotificationType.Error)
                 {
                     templateId = Error_Email_TemplateId;
                     messageParameters.Add("SequenceName", detailErrorEvent.SequenceName);

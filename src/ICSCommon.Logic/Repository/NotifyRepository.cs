@@ -4,12 +4,8 @@ using Brimerel.ICSCommon.Model.Inst;
 using Brimerel.Adapt.Logic.ServiceModels;
 using Brimerel.ICSCommon.Logic.Mapper;
 using Brimerel.Adapt.BaseModel;
-using Brimerel.ICSCommon.Logic.JobQueue;
 using System.Threading.Tasks;
-using Brimerel.Adapt.Logic.ServiceModels.Commands;
-using Brimerel.ICSCommon.Model.Enums;
 using Brimerel.ICSCommon.Model.Basic;
-using Brimerel.ICSCommon.Model.Commands;
 using Brimerel.ICSCommon.Model.Security;
 using Brimerel.ICSCommon.Dal.MongoDal;
 using Brimerel.ICSCommon.ApiClient;
@@ -121,7 +117,7 @@ namespace Brimerel.ICSCommon.Logic.Repository {
             InstrumentNotifySettings notifySettings = _notifySettingsDal.GetNotifySettingsByDeviceId(deviceId);
             if (notifySettings != null && notifySettings.Settings.Count > 0) {
                 foreach (UserNotificationSetting notifySetting in notifySettings.Settings) {
-                    if (notificationType == NotificationType.Failure) {
+                    if (notificationType == NotificationType.Error) {
                         if (notifySetting.ErrorEvent == NotifyScope.SequenceOwner_Admin && notifySetting.Email == SubmittedBy) {
                             notifyList.Add(notifySetting.Email);
                         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Brimerel.ICSCommon.Model.Gw;
 using TFC.SDK.DeviceConnect.Model;
-using TFC.SDK.Core.Interface;
 using System.Text;
 
 namespace Brimerel.ICSCommon.Logic.Repository {

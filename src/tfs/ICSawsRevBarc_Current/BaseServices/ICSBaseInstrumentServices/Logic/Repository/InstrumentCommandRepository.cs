@@ -140,7 +140,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                     commandStatus?.ShareWithServiceType == ShareWithServiceType.BundleUploadOnly)
                 {
                     var notificationType = string.IsNullOrEmpty(commandStatus.Error) ?
-                        NotificationType.ServiceBundleSuccess : NotificationType.ServiceBundleFail;
+                        NotificationType.ServiceBundleComplete : NotificationType.ServiceBundleFailure;
                     var emailRecipients =
                         _notifyRepo.GetEmailRecipientsForNotificationType(
                             notificationType, commandStatus.ServiceBundleRequestedByUserName, deviceId);

@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+
+namespace Brimerel.ICSCommon.Model.Basic
+{
+    /// <summary>
+    /// Unix timestamps in milliseconds.
+    /// </summary>
+    public static class UnixTimeUtil
+    {
+        public static long UnixTimeNow()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        }
+
+        public static DateTime UnixTimeStampToDateTime(long unixTimeStamp)
+        {
+            return DateTimeOffset.FromUnixTimeMilliseconds(unixTimeStamp).UtcDateTime;
+        }
+
+        public static long DateTimeToUnixTimeStamp(DateTime dateTime)
+        {
+            return new DateTimeOffset(DateTime.SpecifyKind(dateTime, DateTimeKind.Utc)).ToUnixTimeMilliseconds();
+        }
+    }
+
+    public static class MeasureUtil
+    {
+        /// <summary>
+        /// Runs the action and hands its elapsed milliseconds to elapsed.
+        /// </summary>
+        public static void Measure(Action action, Action<double> elapsed)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            action();
+            elapsed(stopwatch.Elapsed.TotalMilliseconds);
+        }
+    }
+}
