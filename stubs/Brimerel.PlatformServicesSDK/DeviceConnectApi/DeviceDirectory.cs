@@ -38,16 +38,6 @@ namespace Brimerel.PlatformServicesSDK.DeviceConnectApi
             }
         }
 
-        /// <summary>
-        /// Forgets every device.
-        /// </summary>
-        public static void Clear()
-        {
-            lock (_lock)
-            {
-                _devices.Clear();
-            }
-        }
 
         /// <summary>
         /// Copies of the user's devices in the order they were added; empty for a user with none.

@@ -59,17 +59,6 @@ namespace Brimerel.PlatformServicesSDK.IconApi
             }
         }
 
-        /// <summary>
-        /// Forgets every instrument and user.
-        /// </summary>
-        public static void Clear()
-        {
-            lock (_lock)
-            {
-                _instruments.Clear();
-                _users.Clear();
-            }
-        }
 
         /// <summary>
         /// Copies of the instruments of the type (case-insensitive) the user is linked to, by instrument id.

@@ -28,13 +28,6 @@ namespace TFC.SDK.AMP
             }
         }
 
-        public static void Clear()
-        {
-            lock (_lock)
-            {
-                _usersByName.Clear();
-            }
-        }
 
         internal static AmpUser FindByUsername(string username)
         {

@@ -39,17 +39,6 @@ namespace TFC.SDK.DeviceConnect
             }
         }
 
-        /// <summary>
-        /// Forgets the connected devices and the executed commands.
-        /// </summary>
-        public static void Clear()
-        {
-            lock (_lock)
-            {
-                _devices.Clear();
-                _executed.Clear();
-            }
-        }
 
         /// <summary>
         /// Keeps the command and answers a new execution id, or null when the device is not connected.

@@ -39,17 +39,6 @@ namespace TFC.SDK.NM
             }
         }
 
-        /// <summary>
-        /// Forgets the notifications kept and the unsubscribed principals.
-        /// </summary>
-        public static void Clear()
-        {
-            lock (_lock)
-            {
-                _sent.Clear();
-                _unsubscribed.Clear();
-            }
-        }
 
         internal static bool IsUnsubscribed(string principalId)
         {
