@@ -13,220 +13,148 @@ namespace MongoStandIn
     {
         private const int MaxWireVersion = 17;
 
+        // The stage that CountDocuments sends after its $match.
+        private static readonly BsonDocument CountStage = BsonDocument.Parse("{ $group: { _id: 1, n: { $sum: 1 } } }");
+
         private readonly object _lock = new object();
         private readonly Dictionary<string, List<BsonDocument>> _collections = new Dictionary<string, List<BsonDocument>>();
 
         public BsonDocument Execute(BsonDocument command)
         {
             string name = command.GetElement(0).Name;
-            string database = command.GetValue("$db", "admin").AsString;
             try
             {
                 lock (_lock)
                 {
                     switch (name)
                     {
-                        case "hello":
-                        case "isMaster":
-                        case "ismaster":
+                        case "isMaster": // the handshake, by OP_QUERY
+                        case "hello":    // the heartbeat, every 10 s
                             return Hello();
-                        case "ping":
-                        case "endSessions":
-                        case "killCursors":
-                            return Ok();
-                        case "buildInfo":
-                        case "buildinfo":
-                            return Ok().Add("version", "7.0.0").Add("versionArray", new BsonArray { 7, 0, 0, 0 });
                         case "find":
-                            return Find(database, command);
+                            return Find(command);
                         case "aggregate":
-                            return Aggregate(database, command);
-                        case "count":
-                            return Count(database, command);
+                            return Aggregate(command);
                         case "insert":
-                            return Insert(database, command);
+                            return Insert(command);
                         case "update":
-                            return Update(database, command);
-                        case "delete":
-                            return Delete(database, command);
+                            return Update(command);
                         default:
-                            return Error(59, "CommandNotFound", "no such command: '" + name + "'");
+                            return Error(59, "no such command: '" + name + "'");
                     }
                 }
             }
             catch (Exception ex)
             {
-                return Error(2, "BadValue", ex.Message);
+                return Error(2, ex.Message);
             }
         }
 
+        // A standalone server. Without connectionId the driver also asks getLastError, and
+        // shrugs off the error; without topologyVersion it polls; without
+        // logicalSessionTimeoutMinutes it sends no sessions.
         private static BsonDocument Hello()
         {
             return new BsonDocument
             {
                 { "helloOk", true },
-                { "isWritablePrimary", true },
-                { "ismaster", true },
-                { "maxBsonObjectSize", 16 * 1024 * 1024 },
-                { "maxMessageSizeBytes", 48000000 },
-                { "maxWriteBatchSize", 100000 },
-                { "localTime", DateTime.UtcNow },
-                { "minWireVersion", 0 },
                 { "maxWireVersion", MaxWireVersion },
-                { "readOnly", false },
                 { "ok", 1.0 }
             };
         }
 
-        private BsonDocument Find(string database, BsonDocument command)
+        private BsonDocument Find(BsonDocument command)
         {
-            IEnumerable<BsonDocument> documents = Matching(database, command, "filter");
-            documents = DocumentFilter.Sort(documents, command.GetValue("sort", null) as BsonDocument);
-            documents = SkipAndLimit(documents, command);
-            if (command.Contains("projection"))
+            RequireOnly(command, "find", "filter", "sort", "skip", "limit", "$db");
+            BsonDocument filter = command["filter"].AsBsonDocument;
+            IEnumerable<BsonDocument> documents = Collection(command).Where(d => DocumentFilter.Matches(d, filter));
+            if (command.Contains("sort"))
             {
-                throw new NotSupportedException("projections are not supported");
+                documents = Sort(documents, command["sort"].AsBsonDocument);
             }
-            return Cursor(database, command, documents.Select(d => d.DeepClone().AsBsonDocument));
+            if (command.Contains("skip"))
+            {
+                documents = documents.Skip(command["skip"].ToInt32());
+            }
+            if (command.Contains("limit"))
+            {
+                documents = documents.Take(command["limit"].ToInt32());
+            }
+            return Cursor(command, documents);
         }
 
-        // Only the stages CountDocuments sends: $match, $skip, $limit, $sort and a $group
-        // on a constant _id that counts with {$sum: 1}.
-        private BsonDocument Aggregate(string database, BsonDocument command)
+        // The DAL sorts on one number field; BsonValue compares numbers by value.
+        private static IEnumerable<BsonDocument> Sort(IEnumerable<BsonDocument> documents, BsonDocument sort)
         {
-            IEnumerable<BsonDocument> documents = Collection(database, command[0].AsString);
-            foreach (BsonValue stage in command["pipeline"].AsBsonArray)
+            if (sort.ElementCount != 1)
             {
-                BsonElement step = stage.AsBsonDocument.GetElement(0);
-                switch (step.Name)
-                {
-                    case "$match":
-                        documents = documents.Where(d => DocumentFilter.Matches(d, step.Value.AsBsonDocument));
-                        break;
-                    case "$sort":
-                        documents = DocumentFilter.Sort(documents, step.Value.AsBsonDocument);
-                        break;
-                    case "$skip":
-                        documents = documents.Skip(step.Value.ToInt32());
-                        break;
-                    case "$limit":
-                        documents = documents.Take(step.Value.ToInt32());
-                        break;
-                    case "$group":
-                        documents = CountGroup(documents.ToList(), step.Value.AsBsonDocument);
-                        break;
-                    default:
-                        throw new NotSupportedException("unsupported pipeline stage " + step.Name);
-                }
+                throw new NotSupportedException("only a sort on one field is supported");
             }
-            return Cursor(database, command, documents.Select(d => d.DeepClone().AsBsonDocument));
+            BsonElement key = sort.GetElement(0);
+            Func<BsonDocument, BsonValue> value = d => DocumentFilter.Resolve(d, key.Name);
+            return key.Value.ToInt32() < 0 ? documents.OrderByDescending(value) : documents.OrderBy(value);
         }
 
-        private static IEnumerable<BsonDocument> CountGroup(List<BsonDocument> documents, BsonDocument group)
+        // Only what CountDocuments sends: a $match, then the counting stage, which gives no
+        // document when nothing matched.
+        private BsonDocument Aggregate(BsonDocument command)
         {
-            BsonValue id = group["_id"];
-            BsonElement[] counters = group.Where(e => e.Name != "_id").ToArray();
-            if ((id.IsString && id.AsString.StartsWith("$")) || counters.Any(c => !IsCountOfOne(c.Value)))
+            BsonArray pipeline = command["pipeline"].AsBsonArray;
+            if (pipeline.Count != 2 || pipeline[0].AsBsonDocument.GetElement(0).Name != "$match" || !pipeline[1].Equals(CountStage))
             {
-                throw new NotSupportedException("only a $group on a constant _id counting with {$sum: 1} is supported");
+                throw new NotSupportedException("unsupported pipeline " + pipeline);
             }
-            if (documents.Count == 0)
+            BsonDocument filter = pipeline[0]["$match"].AsBsonDocument;
+            int count = Collection(command).Count(d => DocumentFilter.Matches(d, filter));
+            List<BsonDocument> counts = new List<BsonDocument>();
+            if (count > 0)
             {
-                return documents;
+                counts.Add(new BsonDocument { { "_id", 1 }, { "n", count } });
             }
-            BsonDocument result = new BsonDocument("_id", id);
-            foreach (BsonElement counter in counters)
-            {
-                result.Add(counter.Name, documents.Count);
-            }
-            return new List<BsonDocument> { result };
+            return Cursor(command, counts);
         }
 
-        private static bool IsCountOfOne(BsonValue accumulator)
+        // Each command is parsed from its own message, so its documents can be stored as they are.
+        private BsonDocument Insert(BsonDocument command)
         {
-            BsonDocument sum = accumulator as BsonDocument;
-            return sum != null && sum.ElementCount == 1 && sum.Contains("$sum") && sum["$sum"].IsNumeric && sum["$sum"].ToDouble() == 1;
-        }
-
-        private BsonDocument Count(string database, BsonDocument command)
-        {
-            IEnumerable<BsonDocument> documents = SkipAndLimit(Matching(database, command, "query"), command);
-            return Ok().Add("n", documents.Count());
-        }
-
-        private BsonDocument Insert(string database, BsonDocument command)
-        {
-            List<BsonDocument> collection = Collection(database, command[0].AsString);
+            List<BsonDocument> collection = Collection(command);
             BsonArray documents = command["documents"].AsBsonArray;
-            BsonArray writeErrors = new BsonArray();
-            int inserted = 0;
-            for (int index = 0; index < documents.Count; index++)
+            foreach (BsonValue document in documents)
             {
-                BsonDocument document = documents[index].DeepClone().AsBsonDocument;
-                DocumentUpdate.EnsureIdFirst(document);
-                if (collection.Any(d => DocumentFilter.Compare(d["_id"], document["_id"]) == 0))
-                {
-                    writeErrors.Add(new BsonDocument
-                    {
-                        { "index", index },
-                        { "code", 11000 },
-                        { "errmsg", "E11000 duplicate key error collection: " + Namespace(database, command) + " index: _id_ dup key: { _id: " + document["_id"] + " }" }
-                    });
-                    if (command.GetValue("ordered", true).ToBoolean())
-                    {
-                        break;
-                    }
-                    continue;
-                }
-                collection.Add(document);
-                inserted++;
+                collection.Add(DocumentUpdate.WithId(document.AsBsonDocument));
             }
-            BsonDocument reply = new BsonDocument("n", inserted);
-            if (writeErrors.Count > 0)
-            {
-                reply.Add("writeErrors", writeErrors);
-            }
-            return reply.Add("ok", 1.0);
+            return new BsonDocument { { "n", documents.Count }, { "ok", 1.0 } };
         }
 
-        private BsonDocument Update(string database, BsonDocument command)
+        // UpdateOne and ReplaceOne: each statement changes the first match or, with upsert,
+        // inserts a new document.
+        private BsonDocument Update(BsonDocument command)
         {
-            List<BsonDocument> collection = Collection(database, command[0].AsString);
+            List<BsonDocument> collection = Collection(command);
             BsonArray updates = command["updates"].AsBsonArray;
             BsonArray upserted = new BsonArray();
             int matched = 0;
-            int modified = 0;
             for (int index = 0; index < updates.Count; index++)
             {
                 BsonDocument statement = updates[index].AsBsonDocument;
-                BsonDocument filter = statement.GetValue("q", new BsonDocument()).AsBsonDocument;
-                if (!statement["u"].IsBsonDocument)
-                {
-                    throw new NotSupportedException("pipeline updates are not supported");
-                }
+                RequireOnly(statement, "q", "u", "upsert");
+                BsonDocument filter = statement["q"].AsBsonDocument;
                 BsonDocument update = statement["u"].AsBsonDocument;
-                List<BsonDocument> targets = collection.Where(d => DocumentFilter.Matches(d, filter)).ToList();
-                if (!statement.GetValue("multi", false).ToBoolean())
+                BsonDocument target = collection.FirstOrDefault(d => DocumentFilter.Matches(d, filter));
+                if (target != null)
                 {
-                    targets = targets.Take(1).ToList();
+                    DocumentUpdate.Apply(target, update);
+                    matched++;
                 }
-                if (targets.Count == 0 && statement.GetValue("upsert", false).ToBoolean())
+                else if (statement.GetValue("upsert", false).ToBoolean())
                 {
                     BsonDocument document = DocumentUpdate.Upsert(filter, update);
                     collection.Add(document);
                     upserted.Add(new BsonDocument { { "index", index }, { "_id", document["_id"] } });
-                    matched++;
-                }
-                foreach (BsonDocument target in targets)
-                {
-                    matched++;
-                    if (DocumentUpdate.Apply(target, update))
-                    {
-                        modified++;
-                    }
                 }
             }
-            BsonDocument reply = new BsonDocument { { "n", matched }, { "nModified", modified } };
+            // n counts the matched and the upserted documents; nModified is left out.
+            BsonDocument reply = new BsonDocument("n", matched + upserted.Count);
             if (upserted.Count > 0)
             {
                 reply.Add("upserted", upserted);
@@ -234,34 +162,9 @@ namespace MongoStandIn
             return reply.Add("ok", 1.0);
         }
 
-        private BsonDocument Delete(string database, BsonDocument command)
+        private List<BsonDocument> Collection(BsonDocument command)
         {
-            List<BsonDocument> collection = Collection(database, command[0].AsString);
-            int deleted = 0;
-            foreach (BsonValue item in command["deletes"].AsBsonArray)
-            {
-                BsonDocument statement = item.AsBsonDocument;
-                BsonDocument filter = statement.GetValue("q", new BsonDocument()).AsBsonDocument;
-                if (statement.GetValue("limit", 0).ToInt32() == 1)
-                {
-                    int position = collection.FindIndex(d => DocumentFilter.Matches(d, filter));
-                    if (position >= 0)
-                    {
-                        collection.RemoveAt(position);
-                        deleted++;
-                    }
-                }
-                else
-                {
-                    deleted += collection.RemoveAll(d => DocumentFilter.Matches(d, filter));
-                }
-            }
-            return new BsonDocument { { "n", deleted }, { "ok", 1.0 } };
-        }
-
-        private List<BsonDocument> Collection(string database, string name)
-        {
-            string key = database + "." + name;
+            string key = Namespace(command);
             if (!_collections.TryGetValue(key, out List<BsonDocument> collection))
             {
                 collection = new List<BsonDocument>();
@@ -270,45 +173,39 @@ namespace MongoStandIn
             return collection;
         }
 
-        private IEnumerable<BsonDocument> Matching(string database, BsonDocument command, string filterField)
-        {
-            BsonDocument filter = command.GetValue(filterField, new BsonDocument()).AsBsonDocument;
-            return Collection(database, command[0].AsString).Where(d => DocumentFilter.Matches(d, filter)).ToList();
-        }
-
-        // limit 0 means no limit; a negative limit counts as its absolute value.
-        private static IEnumerable<BsonDocument> SkipAndLimit(IEnumerable<BsonDocument> documents, BsonDocument command)
-        {
-            documents = documents.Skip(command.GetValue("skip", 0).ToInt32());
-            int limit = Math.Abs(command.GetValue("limit", 0).ToInt32());
-            return limit == 0 ? documents : documents.Take(limit);
-        }
-
         // All results go in firstBatch with cursor id 0, so the driver never sends getMore.
-        private static BsonDocument Cursor(string database, BsonDocument command, IEnumerable<BsonDocument> documents)
+        // They are copies: the reply is written out after the lock is released.
+        private static BsonDocument Cursor(BsonDocument command, IEnumerable<BsonDocument> documents)
         {
             BsonDocument cursor = new BsonDocument
             {
-                { "firstBatch", new BsonArray(documents.ToList()) },
+                { "firstBatch", new BsonArray(documents.Select(d => d.DeepClone())) },
                 { "id", 0L },
-                { "ns", Namespace(database, command) }
+                { "ns", Namespace(command) }
             };
             return new BsonDocument { { "cursor", cursor }, { "ok", 1.0 } };
         }
 
-        private static string Namespace(string database, BsonDocument command)
+        private static string Namespace(BsonDocument command)
         {
-            return database + "." + command[0].ToString();
+            return command["$db"].AsString + "." + command[0].AsString;
         }
 
-        private static BsonDocument Ok()
+        // Anything the DAL does not send fails loudly rather than being ignored.
+        private static void RequireOnly(BsonDocument document, params string[] names)
         {
-            return new BsonDocument("ok", 1.0);
+            foreach (string name in document.Names)
+            {
+                if (!names.Contains(name))
+                {
+                    throw new NotSupportedException("unsupported field '" + name + "'");
+                }
+            }
         }
 
-        private static BsonDocument Error(int code, string codeName, string message)
+        private static BsonDocument Error(int code, string message)
         {
-            return new BsonDocument { { "ok", 0.0 }, { "errmsg", message }, { "code", code }, { "codeName", codeName } };
+            return new BsonDocument { { "ok", 0.0 }, { "errmsg", message }, { "code", code } };
         }
     }
 }

@@ -3,7 +3,6 @@
 
 using System;
 using System.Buffers.Binary;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -20,12 +19,9 @@ namespace MongoStandIn
         private const int OpReply = 1;
         private const int OpQuery = 2004;
         private const int OpMsg = 2013;
-        private const int ChecksumPresent = 1;
-        private const int MoreToCome = 2;
 
         private readonly TcpListener _listener;
         private readonly CommandHandler _handler = new CommandHandler();
-        private readonly List<TcpClient> _clients = new List<TcpClient>();
         private readonly CancellationTokenSource _stop = new CancellationTokenSource();
         private int _lastRequestId;
 
@@ -45,22 +41,11 @@ namespace MongoStandIn
             return new MongoStandInServer(port);
         }
 
+        // Stops listening; the open connections end as their pending reads are cancelled.
         public void Dispose()
         {
-            lock (_clients)
-            {
-                if (_stop.IsCancellationRequested)
-                {
-                    return;
-                }
-                _stop.Cancel();
-                _listener.Stop();
-                foreach (TcpClient client in _clients)
-                {
-                    client.Close();
-                }
-                _clients.Clear();
-            }
+            _stop.Cancel();
+            _listener.Stop();
         }
 
         private async Task AcceptLoop()
@@ -75,15 +60,6 @@ namespace MongoStandIn
                 catch (Exception)
                 {
                     return; // the listener was stopped
-                }
-                lock (_clients)
-                {
-                    if (_stop.IsCancellationRequested)
-                    {
-                        client.Close();
-                        return;
-                    }
-                    _clients.Add(client);
                 }
                 client.NoDelay = true;
                 _ = Task.Run(() => Serve(client));
@@ -105,11 +81,7 @@ namespace MongoStandIn
                     int opCode = BinaryPrimitives.ReadInt32LittleEndian(header.AsSpan(12));
                     byte[] body = new byte[length - 16];
                     await stream.ReadExactlyAsync(body, _stop.Token);
-                    byte[] reply = Handle(opCode, requestId, body);
-                    if (reply != null)
-                    {
-                        await stream.WriteAsync(reply, _stop.Token);
-                    }
+                    await stream.WriteAsync(Handle(opCode, requestId, body), _stop.Token);
                 }
             }
             catch (Exception)
@@ -118,10 +90,6 @@ namespace MongoStandIn
             }
             finally
             {
-                lock (_clients)
-                {
-                    _clients.Remove(client);
-                }
                 client.Close();
             }
         }
@@ -130,15 +98,11 @@ namespace MongoStandIn
         {
             if (opCode == OpQuery)
             {
-                // flags, cstring full collection name, numberToSkip, numberToReturn, query
+                // The connection's first commands: flags, cstring full collection name,
+                // numberToSkip, numberToReturn, then the command itself.
                 int position = 4;
                 ReadCString(body, ref position);
-                BsonDocument query = ReadDocument(body, position + 8);
-                if (query.ElementCount > 0 && query.GetElement(0).Name == "$query")
-                {
-                    query = query[0].AsBsonDocument;
-                }
-                BsonDocument result = _handler.Execute(query);
+                BsonDocument result = _handler.Execute(ReadDocument(body, position + 8));
                 return BuildMessage(OpReply, requestId, writer =>
                 {
                     writer.Write(0);  // responseFlags
@@ -150,12 +114,11 @@ namespace MongoStandIn
             }
             if (opCode == OpMsg)
             {
-                int flags = BinaryPrimitives.ReadInt32LittleEndian(body);
-                int end = (flags & ChecksumPresent) != 0 ? body.Length - 4 : body.Length;
+                // flagBits (always 0 from the DAL: no checksum, no moreToCome), then the sections.
                 BsonDocument command = null;
                 BsonDocument sequences = new BsonDocument();
                 int position = 4;
-                while (position < end)
+                while (position < body.Length)
                 {
                     byte kind = body[position++];
                     if (kind == 0)
@@ -178,10 +141,6 @@ namespace MongoStandIn
                 }
                 command.Merge(sequences, true);
                 BsonDocument result = _handler.Execute(command);
-                if ((flags & MoreToCome) != 0)
-                {
-                    return null;
-                }
                 return BuildMessage(OpMsg, requestId, writer =>
                 {
                     writer.Write(0);       // flagBits
