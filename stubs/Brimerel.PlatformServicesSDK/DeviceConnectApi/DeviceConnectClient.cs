@@ -20,12 +20,6 @@ namespace Brimerel.PlatformServicesSDK.DeviceConnectApi
         public BaseResult<List<DcInstrumentInfo>> GetDeviceList(string userName, string principalId)
         {
             var ret = new BaseResult<List<DcInstrumentInfo>>();
-            if (string.IsNullOrWhiteSpace(userName))
-            {
-                ret.Error = "userName is required";
-                return ret;
-            }
-
             ret.Result = DeviceDirectory.GetDevices(userName);
             return ret;
         }

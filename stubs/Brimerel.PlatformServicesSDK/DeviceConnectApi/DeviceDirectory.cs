@@ -38,7 +38,6 @@ namespace Brimerel.PlatformServicesSDK.DeviceConnectApi
             }
         }
 
-
         /// <summary>
         /// Copies of the user's devices in the order they were added; empty for a user with none.
         /// </summary>

@@ -41,11 +41,6 @@ namespace Brimerel.PlatformServicesSDK.IconApi
         {
             lock (_lock)
             {
-                if (!_instruments.ContainsKey(instrumentId))
-                {
-                    throw new ArgumentException($"instrument {instrumentId} has not been added", nameof(instrumentId));
-                }
-
                 var users = _users[instrumentId];
                 var user = users.FirstOrDefault(m => string.Equals(m.username, userName, StringComparison.OrdinalIgnoreCase));
                 if (user == null)
@@ -58,7 +53,6 @@ namespace Brimerel.PlatformServicesSDK.IconApi
                 }
             }
         }
-
 
         /// <summary>
         /// Copies of the instruments of the type (case-insensitive) the user is linked to, by instrument id.

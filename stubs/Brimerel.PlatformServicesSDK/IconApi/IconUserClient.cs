@@ -22,12 +22,6 @@ namespace Brimerel.PlatformServicesSDK.IconApi
         public BaseResult<List<IconInstrumentInfo>> GetInstrumentsByType(string userName, string principalId, string instrumentType)
         {
             var ret = new BaseResult<List<IconInstrumentInfo>>();
-            if (string.IsNullOrWhiteSpace(userName))
-            {
-                ret.Error = "userName is required";
-                return ret;
-            }
-
             ret.Result = IconDirectory.GetInstrumentsByType(userName, instrumentType);
             return ret;
         }

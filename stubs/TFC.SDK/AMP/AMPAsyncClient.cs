@@ -19,10 +19,6 @@ namespace TFC.SDK.AMP
 
         public Task<UserInfoResponse> GetUserDetailsV3SystemApiAsync(UserInfoRequest request)
         {
-            if (request == null)
-            {
-                return Task.FromException<UserInfoResponse>(new ArgumentNullException("request"));
-            }
             AmpUser user = AmpDirectory.FindByUsername(request.Username);
             if (user == null)
             {

@@ -17,17 +17,12 @@ namespace TFC.SDK.AMP
         /// </summary>
         public static void AddUser(string username, string principalId, string fullName, bool active = true)
         {
-            if (username == null)
-            {
-                throw new ArgumentNullException("username");
-            }
             AmpUser user = new AmpUser(username, principalId, fullName, active);
             lock (_lock)
             {
                 _usersByName[username] = user;
             }
         }
-
 
         internal static AmpUser FindByUsername(string username)
         {

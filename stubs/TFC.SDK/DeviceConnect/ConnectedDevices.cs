@@ -18,10 +18,6 @@ namespace TFC.SDK.DeviceConnect
         /// </summary>
         public static void Connect(string deviceId)
         {
-            if (deviceId == null)
-            {
-                throw new ArgumentNullException("deviceId");
-            }
             lock (_lock)
             {
                 _devices.Add(deviceId);
@@ -38,7 +34,6 @@ namespace TFC.SDK.DeviceConnect
                 return new List<ExecutedCommand>(_executed);
             }
         }
-
 
         /// <summary>
         /// Keeps the command and answers a new execution id, or null when the device is not connected.

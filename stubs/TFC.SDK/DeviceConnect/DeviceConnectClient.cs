@@ -2,7 +2,6 @@
 // example. A command to a device in ConnectedDevices is kept there and answered with a new
 // execution id; any other device doesn't answer (no execution id).
 
-using System;
 using System.Net.Http;
 using TFC.SDK.Core.Auth.Interface;
 using TFC.SDK.DeviceConnect.Model;
@@ -19,10 +18,6 @@ namespace TFC.SDK.DeviceConnect
 
         public RemoteCommandExecutionResponse ExecuteRemoteCommand(string deviceId, RemoteCommandExecutionRequest request)
         {
-            if (request == null)
-            {
-                throw new ArgumentNullException("request");
-            }
             RemoteCommandExecutionResponse response = new RemoteCommandExecutionResponse();
             response.CommandExecutionId = ConnectedDevices.Execute(deviceId, request);
             return response;

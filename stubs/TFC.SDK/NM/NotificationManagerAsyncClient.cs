@@ -25,10 +25,6 @@ namespace TFC.SDK.NM
 
         public Task<NmResponseV2> SendMessageAsync(SingleRecipientMessageRequestV2 request)
         {
-            if (request == null)
-            {
-                return Task.FromException<NmResponseV2>(new ArgumentNullException("request"));
-            }
             List<string> principalIds = new List<string>();
             principalIds.Add(request.PrincipalId);
             NotificationOutbox.Add(request.Sender, request.TemplateId, principalIds, request.MessageParameters, null);
@@ -39,20 +35,12 @@ namespace TFC.SDK.NM
 
         public Task SendMessagesAsync(MultiRecipientMessageRequestV2 request)
         {
-            if (request == null)
-            {
-                return Task.FromException(new ArgumentNullException("request"));
-            }
             NotificationOutbox.Add(request.Sender, request.TemplateId, request.PrincipalIds, request.MessageParameters, null);
             return Task.CompletedTask;
         }
 
         public Task SendPushNotificationToMobileAsync(SendPushNotificationToMobileRequest request)
         {
-            if (request == null)
-            {
-                return Task.FromException(new ArgumentNullException("request"));
-            }
             NotificationOutbox.Add(null, null, request.PrincipalIdList, null, request.Message);
             return Task.CompletedTask;
         }

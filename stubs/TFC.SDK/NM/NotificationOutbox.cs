@@ -29,16 +29,11 @@ namespace TFC.SDK.NM
         /// </summary>
         public static void Unsubscribe(string principalId)
         {
-            if (principalId == null)
-            {
-                throw new ArgumentNullException("principalId");
-            }
             lock (_lock)
             {
                 _unsubscribed.Add(principalId);
             }
         }
-
 
         internal static bool IsUnsubscribed(string principalId)
         {
