@@ -128,10 +128,10 @@ namespace Brimerel.ICSCommon.Logic.Tests
         }
 
         [Fact]
-        public void GetInstrumentLists_FailedCall_GiveNull()
+        public void GetInstrumentLists_UnknownUser_GiveNull()
         {
-            Assert.Null(_repo.GetInstrumentListFromIcon("", "p-none"));
-            Assert.Null(_repo.GetInstrumentListFromDc("", "p-none"));
+            Assert.Null(_repo.GetInstrumentListFromIcon("nobody@lab.com", "p-none"));
+            Assert.Null(_repo.GetInstrumentListFromDc("nobody@lab.com", "p-none"));
         }
 
         [Fact]

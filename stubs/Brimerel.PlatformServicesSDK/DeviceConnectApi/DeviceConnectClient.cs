@@ -21,6 +21,11 @@ namespace Brimerel.PlatformServicesSDK.DeviceConnectApi
         {
             var ret = new BaseResult<List<DcInstrumentInfo>>();
             ret.Result = DeviceDirectory.GetDevices(userName);
+            if (ret.Result == null)
+            {
+                ret.Error = $"user {userName} not found in DeviceConnect";
+            }
+
             return ret;
         }
     }

@@ -39,7 +39,7 @@ namespace Brimerel.PlatformServicesSDK.DeviceConnectApi
         }
 
         /// <summary>
-        /// Copies of the user's devices in the order they were added; empty for a user with none.
+        /// Copies of the user's devices in the order they were added; null for a user DeviceConnect doesn't know.
         /// </summary>
         internal static List<DcInstrumentInfo> GetDevices(string userName)
         {
@@ -48,7 +48,7 @@ namespace Brimerel.PlatformServicesSDK.DeviceConnectApi
                 List<DcInstrumentInfo> devices;
                 if (!_devices.TryGetValue(userName, out devices))
                 {
-                    return new List<DcInstrumentInfo>();
+                    return null;
                 }
 
                 return devices.Select(m => new DcInstrumentInfo { deviceId = m.deviceId, deviceName = m.deviceName }).ToList();

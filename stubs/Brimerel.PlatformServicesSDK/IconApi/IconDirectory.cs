@@ -55,15 +55,23 @@ namespace Brimerel.PlatformServicesSDK.IconApi
         }
 
         /// <summary>
-        /// Copies of the instruments of the type (case-insensitive) the user is linked to, by instrument id.
+        /// Copies of the instruments of the type (case-insensitive) the user is linked to, by instrument id;
+        /// null for a user linked to no instrument, whom ICON doesn't know.
         /// </summary>
         internal static List<IconInstrumentInfo> GetInstrumentsByType(string userName, string instrumentType)
         {
             lock (_lock)
             {
-                return _instruments.Values
-                    .Where(m => string.Equals(m.instrumentType, instrumentType, StringComparison.OrdinalIgnoreCase))
+                var linked = _instruments.Values
                     .Where(m => _users[m.instrumentRegistrationId].Any(u => string.Equals(u.username, userName, StringComparison.OrdinalIgnoreCase)))
+                    .ToList();
+                if (linked.Count == 0)
+                {
+                    return null;
+                }
+
+                return linked
+                    .Where(m => string.Equals(m.instrumentType, instrumentType, StringComparison.OrdinalIgnoreCase))
                     .OrderBy(m => m.instrumentRegistrationId)
                     .Select(m => new IconInstrumentInfo
                     {

@@ -23,6 +23,11 @@ namespace Brimerel.PlatformServicesSDK.IconApi
         {
             var ret = new BaseResult<List<IconInstrumentInfo>>();
             ret.Result = IconDirectory.GetInstrumentsByType(userName, instrumentType);
+            if (ret.Result == null)
+            {
+                ret.Error = $"user {userName} not found in ICON";
+            }
+
             return ret;
         }
 
