@@ -52,6 +52,18 @@ namespace Brimerel.ICSCommon.Logic.Tests
         }
 
         [Fact]
+        public void GetInstrumentDetailForIconDashboard_TimeRemainingWithoutRunState()
+        {
+            var deviceId = TestHost.NewDeviceId();
+            TestHost.Resolve<IInstrumentRepository>().UpdateState(deviceId, new UpdateInstrumentState { RuntimeEstimate = new RuntimeEstimate { RemainingExpectedDuration = 2.5, ExpectedDuration = 10 } });
+
+            var info = _dashboard.GetInstrumentDetailForIconDashboard("bob@lab.com", deviceId);
+
+            Assert.Equal(150L, info.processTimeRemaining);
+            Assert.Equal("UNSPECIFIED", info.processStatus);
+        }
+
+        [Fact]
         public void GetInstrumentDetailForIconDashboard_Stale_ShowsHowLongAgoInsteadOfOperatorAndQueue()
         {
             var deviceId = Report(null);

@@ -16,7 +16,7 @@ namespace Brimerel.ICSCommon.Logic.Tests
         [Fact]
         public void AgentSeesSavedAndTestCommandsInOrder()
         {
-            _commands.SaveInstrumentCommand(_deviceId, new AddInstrumentCommandSMv2 { AcquisitionCommand = AcquisitionCommand.Stop }, "ann", "p-ann");
+            var saved = _commands.SaveInstrumentCommand(_deviceId, new AddInstrumentCommandSMv2 { AcquisitionCommand = AcquisitionCommand.Stop }, "ann", "p-ann");
             var test = _commands.RequestTestCommand(_deviceId, "ann", "p-ann");
 
             var seen = _instruments.UpdateState(_deviceId, new UpdateInstrumentState()).InstCommandMessages;
@@ -24,7 +24,7 @@ namespace Brimerel.ICSCommon.Logic.Tests
             Assert.Equal(new[] { CommandType.SampleListAddOnly, CommandType.TestCommand }, seen.Select(m => m.Type));
             Assert.Equal(AcquisitionCommand.Stop, seen[0].Data.AcquisitionCommand);
             Assert.True(seen[1].Data.UserAccessUpdate);
-            Assert.Equal(test.NewCommandId, seen[1].Id.MessageId);
+            Assert.Equal(new[] { saved.NewCommandId, test.NewCommandId }, seen.Select(m => m.Id.MessageId));
         }
 
         [Theory]

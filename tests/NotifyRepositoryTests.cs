@@ -44,12 +44,12 @@ namespace Brimerel.ICSCommon.Logic.Tests
                 DeviceId = _deviceId,
                 Users = new List<InstUserAdapt> { new InstUserAdapt { UserName = admin.ToUpper(), UserRole = InstIconUserRole.Administrator }, new InstUserAdapt { UserName = leaver, UserRole = InstIconUserRole.USER } }
             });
-            Add(admin, leaver, noPrincipal);
+            Add(admin, leaver, noPrincipal, "gone" + _deviceId);
 
             var settings = _notify.GetNotifySettingDetail(_deviceId).Settings;
 
-            Assert.Equal(new[] { NotifyStatus.Subscribed, NotifyStatus.Unsubscribed, NotifyStatus.Unknown }, settings.Select(m => m.Status));
-            Assert.Equal(new bool?[] { true, false, false }, settings.Select(m => m.IsAdmin));
+            Assert.Equal(new[] { NotifyStatus.Subscribed, NotifyStatus.Unsubscribed, NotifyStatus.Unknown, NotifyStatus.Unknown }, settings.Select(m => m.Status));
+            Assert.Equal(new bool?[] { true, false, false, false }, settings.Select(m => m.IsAdmin));
         }
 
         [Fact]

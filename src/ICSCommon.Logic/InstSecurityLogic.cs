@@ -85,6 +85,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
             }
             catch (Exception ex)
             {
+                ret.IsApiSuccess = false;
                 ret.ApiError = $"{ret.ApiError}{ex}";
                 return ret;
             }

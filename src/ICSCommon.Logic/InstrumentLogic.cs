@@ -192,6 +192,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                     }
                     catch (Exception ex)
                     {
+                        insertDone = false;
                         resultsm.Message = "State updated successfully, but unable to push points for real-time chro. Error message: " + ex.Message;
                     }
                 }

@@ -131,7 +131,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 MessageParameters = messageParameters
             };
             INotificationManagerAsync nmAsyncClient = _tfcSdkClient.GetNMClientSystem();
-            nmAsyncClient.SendMessagesAsync(mr);
+            nmAsyncClient.SendMessagesAsync(mr).Wait();
         }
 
         public async void SendEventsNotification(InstrumentInfo info, NotificationType notificationType, InstrumentEvent instEvent, List<String> emailList, DetailErrorEvent detailErrorEvent = null)
@@ -189,8 +189,8 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 {
                     templateId = Seq_Email_TemplateId;
                     messageParameters.Add("SequenceName", instEvent.DetailSequenceActivity?.SequenceName);
-                    messageParameters.Add("Status", instEvent.DetailSequenceActivity.Status.ToString());
-                    messageParameters.Add("SampleCount", instEvent.DetailSequenceActivity.SampleCountTotal);
+                    messageParameters.Add("Status", instEvent.DetailSequenceActivity?.Status.ToString());
+                    messageParameters.Add("SampleCount", instEvent.DetailSequenceActivity?.SampleCountTotal);
                 }
                 else if (notificationType == NotificationType.Error)
                 {
@@ -211,7 +211,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                     MessageParameters = messageParameters
                 };
                 INotificationManagerAsync nmAsyncClient = _tfcSdkClient.GetNMClientSystem();
-                nmAsyncClient.SendMessagesAsync(mr);
+                await nmAsyncClient.SendMessagesAsync(mr);
             }
             catch (Exception e)
             {
@@ -271,7 +271,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                     MessageParameters = messageParameters
                 };
                 INotificationManagerAsync nmAsyncClient = _tfcSdkClient.GetNMClientSystem();
-                nmAsyncClient.SendMessagesAsync(mr);
+                await nmAsyncClient.SendMessagesAsync(mr);
             }
             catch (Exception e)
             {

@@ -18,6 +18,10 @@ namespace Brimerel.ICSCommon.Logic.Validator
                     {
                         error += $",invalid event '{addEventError}', timestamp:{addEvent.EventTimestamp}";
                     }
+                    else
+                    {
+                        error += $",invalid event '{addEventError}'";
+                    }
                 }
             }
 

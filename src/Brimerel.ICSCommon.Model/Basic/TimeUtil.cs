@@ -20,7 +20,8 @@ namespace Brimerel.ICSCommon.Model.Basic
 
         public static long DateTimeToUnixTimeStamp(DateTime dateTime)
         {
-            return new DateTimeOffset(DateTime.SpecifyKind(dateTime, DateTimeKind.Utc)).ToUnixTimeMilliseconds();
+            var utc = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
+            return new DateTimeOffset(utc).ToUnixTimeMilliseconds();
         }
     }
 

@@ -40,9 +40,9 @@ namespace Brimerel.ICSCommon.Logic.Repository {
                 
             for (var i = 0; i < notifySettingEntry.Settings.Count; i++) {
                 UserInfoRequest request = new UserInfoRequest {Username = notifySettingEntry.Settings[i].Email};
-                Task<TFC.SDK.AMP.Model.UserInfoResponse> response = _tfcSdkClient.GetAMPClientSystem().GetUserDetailsV3SystemApiAsync(request);
-                TFC.SDK.NM.INotificationManagerAsync notificationManagerAsync = _tfcSdkClient.GetNMClientSSO(response.Result.PrincipalId);
                 try {
+                    Task<TFC.SDK.AMP.Model.UserInfoResponse> response = _tfcSdkClient.GetAMPClientSystem().GetUserDetailsV3SystemApiAsync(request);
+                    TFC.SDK.NM.INotificationManagerAsync notificationManagerAsync = _tfcSdkClient.GetNMClientSSO(response.Result.PrincipalId);
                     Task<TFC.SDK.NM.Model.UserEmailSubscriptionResponse> emailSubscription = notificationManagerAsync.GetEmailSubscriptionAsync();
                     if (emailSubscription != null) {
                         notifySettingsList.Add(NotifySettingMapper.ToUserNotificationSettingSM(notifySettingEntry.Settings[i], emailSubscription.Result.Status));

@@ -26,9 +26,9 @@ namespace Brimerel.ICSCommon.Logic.Repository {
                 return ("settings is null" );
             if(string.IsNullOrWhiteSpace(loggedInUserId))
                 return ("Username is blank" );
-            if(!Regex.IsMatch(setting.Email,EmailRegex,RegexOptions.IgnoreCase))
+            if(setting.Email == null || !Regex.IsMatch(setting.Email,EmailRegex,RegexOptions.IgnoreCase))
                 return ( setting.Email + " is invalid" );
-            if(loggedInUserId != setting.Email && !IsAdmin(deviceId, loggedInUserId, instSecurityRepository))
+            if(!string.Equals(loggedInUserId, setting.Email, StringComparison.OrdinalIgnoreCase) && !IsAdmin(deviceId, loggedInUserId, instSecurityRepository))
                 return ("Insufficient privileges. Only Admin can change others' settings." );
             return null;
         }

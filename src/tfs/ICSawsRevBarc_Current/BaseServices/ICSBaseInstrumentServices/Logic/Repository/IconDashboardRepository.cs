@@ -154,7 +154,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
         {
             if (info.RuntimeEstimate == null) return;
 
-            if (info.RunManagerStatus.StatusSummary == RunStateSummary.Running || info.RunManagerStatus.StatusSummary == RunStateSummary.Paused)
+            if (info.RunManagerStatus?.StatusSummary == RunStateSummary.Running || info.RunManagerStatus?.StatusSummary == RunStateSummary.Paused)
             {
                 if (info.RuntimeEstimate.Confidence == RunTimeEstimateConfidence.NoDuration)
                 {

@@ -48,7 +48,9 @@ namespace Brimerel.ICSCommon.Logic.Repository
             instCommand.Data = new CommandData();
             instCommand.Data.AcquisitionCommand = addInstrumentCommand.AcquisitionCommand;
 
-            _commandDal.Insert(deviceId, instCommand);
+            var result = _commandDal.Insert(deviceId, instCommand);
+
+            ret.NewCommandId = result.Id.MessageId;
 
             return ret;
         }

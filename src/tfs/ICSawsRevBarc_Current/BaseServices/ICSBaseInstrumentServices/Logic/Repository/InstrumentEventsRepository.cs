@@ -206,7 +206,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
             if (secondsTotal > 0)
             {
                 TimeSpan timeSpan = new TimeSpan(0, 0, 0, secondsTotal);
-                runTimeDescription = $", Runtime:{timeSpan.Hours:00}:{timeSpan.Minutes:00}:{timeSpan.Seconds:00}" + 
+                runTimeDescription = $", Runtime:{(int)timeSpan.TotalHours:00}:{timeSpan.Minutes:00}:{timeSpan.Seconds:00}" + 
                     (instEvent.DetailSequenceActivity.CompletedTime==0? " (active)" : "");
             }
             instEvent.EventSummary = addEvent.DetailSequence.ToSummary() +
@@ -253,7 +253,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 instEvent.DetailSequenceActivity.RelatedErrors = new List<DetailErrorEvent>();
             }
 
-            var existingError = instEvent.DetailSequenceActivity.RelatedErrors.FirstOrDefault(m => m.ErrorSummary == addEvent.DetailError.ErrorSummary);
+            var existingError = instEvent.DetailSequenceActivity.RelatedErrors.FirstOrDefault(m => m.ErrorSummary == addEvent.DetailError.ToSummary());
             if(existingError != null)
             {
                 existingError.CountOccured++;
