@@ -51,9 +51,9 @@ namespace Brimerel.ICSCommon.Logic.Mapper
                 return;
             }
 
-            foreach (var s in sm.Settings)
+            foreach (var setting in sm.Settings)
             {
-                s.IsAdmin = instSecurity.Users.FirstOrDefault(m => m != null && String.Equals(s.Email, m.UserName, StringComparison.OrdinalIgnoreCase))?.UserRole == InstIconUserRole.Administrator;
+                setting.IsAdmin = instSecurity.Users.FirstOrDefault(m => m != null && String.Equals(setting.Email, m.UserName, StringComparison.OrdinalIgnoreCase))?.UserRole == InstIconUserRole.Administrator;
             }
         }
     }

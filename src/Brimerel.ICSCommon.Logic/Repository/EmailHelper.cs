@@ -112,7 +112,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
             messageParameters.Add("errorCondition", sigBroadcast.ErrorCondition);
             messageParameters.Add("errorDetail", sigBroadcast.ErrorDetail);
 
-            List<string> principlalIdList = new List<string>();
+            List<string> principalIdList = new List<string>();
             var jsonString = File.ReadAllText(emailConfig);
             JArray array = JArray.Parse(jsonString);
             List<string> userInfoList = array.ToObject<List<string>>();
@@ -120,13 +120,13 @@ namespace Brimerel.ICSCommon.Logic.Repository
             foreach (var userName in userInfoList)
             {
                 UserInfoResponse userInfo = _tfcSdkClient.GetUserDetails(userName);
-                principlalIdList.Add(userInfo.PrincipalId);
+                principalIdList.Add(userInfo.PrincipalId);
             }
 
             MultiRecipientMessageRequestV2 mr = new MultiRecipientMessageRequestV2()
             {
                 Sender = TfcAppName_ALMANAC,
-                PrincipalIds = principlalIdList,
+                PrincipalIds = principalIdList,
                 TemplateId = Signature_1S_Email_TemplateId,
                 MessageParameters = messageParameters
             };
@@ -145,7 +145,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 }
 
                 //1 get principle id
-                List<string> principlalIdList = new List<string>();
+                List<string> principalIdList = new List<string>();
                 string templateId = string.Empty;
                 Dictionary<string, object> messageParameters = new Dictionary<string, object>();
 
@@ -160,7 +160,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                     {
                         return ampAsyncClient.GetUserDetailsV3SystemApiAsync(request);
                     });
-                    principlalIdList.Add(userDetail.PrincipalId);
+                    principalIdList.Add(userDetail.PrincipalId);
                 }
 
                 //2 get template id and prepare template paramter
@@ -206,7 +206,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 MultiRecipientMessageRequestV2 mr = new MultiRecipientMessageRequestV2()
                 {
                     Sender = TfcAppName_ALMANAC,
-                    PrincipalIds = principlalIdList,
+                    PrincipalIds = principalIdList,
                     TemplateId = templateId,
                     MessageParameters = messageParameters
                 };
@@ -230,7 +230,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 }
 
                 //1 get principle id
-                List<string> principlalIdList = new List<string>();
+                List<string> principalIdList = new List<string>();
                 string templateId = string.Empty;
                 Dictionary<string, object> messageParameters = new Dictionary<string, object>();
 
@@ -247,7 +247,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                         return ampAsyncClient.GetUserDetailsV3SystemApiAsync(request);
                     });
 
-                    principlalIdList.Add(userDetail.PrincipalId);
+                    principalIdList.Add(userDetail.PrincipalId);
                 }
 
                 //2 get template id and prepare template paramter
@@ -266,7 +266,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 MultiRecipientMessageRequestV2 mr = new MultiRecipientMessageRequestV2()
                 {
                     Sender = TfcAppName_ALMANAC,
-                    PrincipalIds = principlalIdList,
+                    PrincipalIds = principalIdList,
                     TemplateId = templateId,
                     MessageParameters = messageParameters
                 };
@@ -284,7 +284,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
             IAMPAsync ampAsyncClient = _tfcSdkClient.GetAMPClientSystem();
 
             //1 get principle id
-            List<string> principlalIdList = new List<string>();
+            List<string> principalIdList = new List<string>();
             UserInfoRequest request = new UserInfoRequest()
             {
                 Username = emailConfig
@@ -294,7 +294,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 return ampAsyncClient.GetUserDetailsV3SystemApiAsync(request);
             });
 
-            principlalIdList.Add(user?.PrincipalId);
+            principalIdList.Add(user?.PrincipalId);
 
             //2 build request and send request asynchronically
             MultiRecipientMessageRequestV2 mr = null;
@@ -303,7 +303,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 mr = new MultiRecipientMessageRequestV2()
                 {
                     Sender = TfcAppName_ALMANAC,
-                    PrincipalIds = principlalIdList,
+                    PrincipalIds = principalIdList,
                     TemplateId = Manifest_Error_Email_TemplateId,
                     MessageParameters = messageParameters
                 };
@@ -313,7 +313,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 mr = new MultiRecipientMessageRequestV2()
                 {
                     Sender = TfcAppName_ALMANAC,
-                    PrincipalIds = principlalIdList,
+                    PrincipalIds = principalIdList,
                     TemplateId = Manifest_1CEvents_Email_TemplateId,
                     MessageParameters = messageParameters
                 };
@@ -323,7 +323,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 mr = new MultiRecipientMessageRequestV2()
                 {
                     Sender = TfcAppName_ALMANAC,
-                    PrincipalIds = principlalIdList,
+                    PrincipalIds = principalIdList,
                     TemplateId = Signature_1S_Error_TemplateId,
                     MessageParameters = messageParameters
                 };
@@ -333,7 +333,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 mr = new MultiRecipientMessageRequestV2()
                 {
                     Sender = TfcAppName_ALMANAC,
-                    PrincipalIds = principlalIdList,
+                    PrincipalIds = principalIdList,
                     TemplateId = Manifest_1CEvents_PushNotification_TemplateId,
                     MessageParameters = messageParameters
                 };
@@ -352,18 +352,18 @@ namespace Brimerel.ICSCommon.Logic.Repository
             {
                 Username = emailConfig
             };
-            List<string> principlalIdList = new List<string>();
+            List<string> principalIdList = new List<string>();
             var user = await Task.Run<UserInfoResponse>(() =>
             {
                 return ampAsyncClient.GetUserDetailsV3SystemApiAsync(request);
             });
-            principlalIdList.Add(user?.PrincipalId);
+            principalIdList.Add(user?.PrincipalId);
 
             if (notificationType == NotificationType.PushNotification)
             {
                 messageRequest = new SendPushNotificationToMobileRequest()
                 {
-                    PrincipalIdList = principlalIdList,
+                    PrincipalIdList = principalIdList,
                     Metadata = metadata,
                     Message = message
                 };

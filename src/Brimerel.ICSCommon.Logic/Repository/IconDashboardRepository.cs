@@ -81,7 +81,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
             ret.instrumentName = info.AcquisitionStationName;
             ret.description = null;
 
-            bool s;
+            bool isStale;
             InstConfigured sm = InstConfigured.FirstMassSpecOrFirst(info.InstrumentsConfigured);
             if (sm != null)
             {
@@ -89,16 +89,16 @@ namespace Brimerel.ICSCommon.Logic.Repository
                 if (!string.IsNullOrEmpty(sm.SerialNumber)) ret.serialNumber = sm.Description + " : " + sm.SerialNumber;
             }
 
-            s = InstrumentInfoMapper.IsStale(info);
+            isStale = InstrumentInfoMapper.IsStale(info);
 
-            ret.IsStale = s;
+            ret.IsStale = isStale;
 
-            ret.currentOperator = s 
+            ret.currentOperator = isStale 
                 ? LastUpdatedFriendly(info.InstrumentStatusLastUpdated) + " ago"
                 : info.ActiveUser;
 
             // queue iterations
-            if (!s
+            if (!isStale
                 && info.AcqQueue != null
                 && info.AcqQueue.AllSamples().Any() 
                 )
@@ -108,7 +108,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
             }
 
             // TIME REMAINING
-            if (!s)
+            if (!isStale)
             {
                 CalculateTimeRemaining(info, ret);
             }

@@ -73,37 +73,37 @@ namespace Brimerel.ICSCommon.Logic.Repository
         {
             var inst = _infoDal.GetByDeviceId(deviceId);
 
-            foreach (var x in instEvents)
+            foreach (var addEvent in instEvents)
             {
                 try {
-                    x.OperatorDisplayName = _tfcSdkClient.GetUserFullName(x.Operator);
+                    addEvent.OperatorDisplayName = _tfcSdkClient.GetUserFullName(addEvent.Operator);
                 }
                 catch (Exception exc)
                 {
-                    _appLogger.Warning(x.Operator, $"Unable to lookup TFC user display name for username {x.Operator}", exc);
-                    x.OperatorDisplayName = x.Operator;
+                    _appLogger.Warning(addEvent.Operator, $"Unable to lookup TFC user display name for username {addEvent.Operator}", exc);
+                    addEvent.OperatorDisplayName = addEvent.Operator;
                 }
 
-                if(x.EventCategory == EventCategory.Sequence)
+                if(addEvent.EventCategory == EventCategory.Sequence)
                 {
-                    var seqEvent = AddOrUpdateSequenceActivity(deviceId, x, inst?.InstTimeZoneInfo?.Id);
-                    if(x.DetailSequence.AddSequenceEventType == AddSequenceEventType.Completed)
+                    var seqEvent = AddOrUpdateSequenceActivity(deviceId, addEvent, inst?.InstTimeZoneInfo?.Id);
+                    if(addEvent.DetailSequence.AddSequenceEventType == AddSequenceEventType.Completed)
                     {
                         SendNotification(seqEvent, NotificationType.SequenceComplete);
                     }
-                } else if (x.EventCategory == EventCategory.Error)
+                } else if (addEvent.EventCategory == EventCategory.Error)
                 {
-                    AppendErrorToSequence(deviceId, x);
+                    AppendErrorToSequence(deviceId, addEvent);
                 }
                 else
                 {                    
-                    var instEvent = InstrumentEventMapper.ToInstEvent(x, deviceId, inst?.InstTimeZoneInfo?.Id, _timeZoneUtilitiy);
+                    var instEvent = InstrumentEventMapper.ToInstEvent(addEvent, deviceId, inst?.InstTimeZoneInfo?.Id, _timeZoneUtilitiy);
                     _eventsDal.InsertEvent(instEvent);
                 }
 
-                if(x.EventCategory == EventCategory.Agent && x.DetailAgentActivity != null)
+                if(addEvent.EventCategory == EventCategory.Agent && addEvent.DetailAgentActivity != null)
                 {
-                    HandleAgentEvents(deviceId, x.DetailAgentActivity);
+                    HandleAgentEvents(deviceId, addEvent.DetailAgentActivity);
                 }
             }
         }

@@ -4,8 +4,8 @@ namespace Brimerel.ICSCommon.Logic.Util
 {
     public interface ITimeZoneUtilitiy
     {
-        string ConvertToLocalDate(string timeZoneId, DateTime unixTimeStamp);
+        string ConvertToLocalDate(string timeZoneId, DateTime utcDateTime);
         string GetTimeZoneAbbreviation(string TimeZoneId);
-        DateTime ConvertToLocalTime(string timeZoneId, DateTime unixTimeStamp);
+        DateTime ConvertToLocalTime(string timeZoneId, DateTime utcDateTime);
     }
 }

@@ -18,7 +18,7 @@ namespace Brimerel.ICSCommon.Logic.Util
         {
         }
 
-        public string ConvertToLocalDate(string timeZoneId, DateTime unixTimeStamp)
+        public string ConvertToLocalDate(string timeZoneId, DateTime utcDateTime)
         {
             if (!TZConvert.KnownIanaTimeZoneNames.Contains(timeZoneId))
             {
@@ -26,13 +26,13 @@ namespace Brimerel.ICSCommon.Logic.Util
             }
 
             var tzi = DateTimeZoneProviders.Tzdb[timeZoneId];
-            var time = Instant.FromDateTimeUtc(unixTimeStamp).InZone(tzi).LocalDateTime;
-            var clz = tzi.AtLeniently(time);
+            var time = Instant.FromDateTimeUtc(utcDateTime).InZone(tzi).LocalDateTime;
+            var zonedDateTime = tzi.AtLeniently(time);
 
-            return clz.Date.ToString(@"yyyyMMdd", new DateTimeFormatInfo());
+            return zonedDateTime.Date.ToString(@"yyyyMMdd", new DateTimeFormatInfo());
         }
 
-        public DateTime ConvertToLocalTime(string timeZoneId, DateTime unixTimeStamp)
+        public DateTime ConvertToLocalTime(string timeZoneId, DateTime utcDateTime)
         {
             if (!TZConvert.KnownIanaTimeZoneNames.Contains(timeZoneId))
             {
@@ -40,7 +40,7 @@ namespace Brimerel.ICSCommon.Logic.Util
             }
 
             var tzi = DateTimeZoneProviders.Tzdb[timeZoneId];
-            var time = Instant.FromDateTimeUtc(unixTimeStamp).InZone(tzi).LocalDateTime;
+            var time = Instant.FromDateTimeUtc(utcDateTime).InZone(tzi).LocalDateTime;
             return new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second);
 
         }
@@ -51,13 +51,13 @@ namespace Brimerel.ICSCommon.Logic.Util
         /// <param name="TimeZoneId">Windows Timezone Id</param>
         public string GetTimeZoneAbbreviation(string TimeZoneId)
         {
-            var tzmp = TzdbDateTimeZoneSource.Default;
+            var tzdbSource = TzdbDateTimeZoneSource.Default;
             string id;
-            tzmp.WindowsMapping.PrimaryMapping.TryGetValue(TimeZoneId, out id);
+            tzdbSource.WindowsMapping.PrimaryMapping.TryGetValue(TimeZoneId, out id);
 
             if (id != null)
             {
-                id = tzmp.CanonicalIdMap[id];
+                id = tzdbSource.CanonicalIdMap[id];
                 var instant = SystemClock.Instance.GetCurrentInstant();
                 return DateTimeZoneProviders.Tzdb[id].GetZoneInterval(instant).Name;
             }

@@ -17,7 +17,7 @@ namespace Brimerel.ICSCommon.Logic.Repository {
         }
 
         public ICSCommandResponse PostCustomRemoteCommand(string deviceId, string userPrincipalId, ActionDetails actiondetails) {
-            ICSCommandResponse sasSegmentResponse = new ICSCommandResponse();
+            ICSCommandResponse commandResponse = new ICSCommandResponse();
             RemoteCommandExecutionRequest executionRequest = new RemoteCommandExecutionRequest();
             executionRequest.CommandKey = ActionCommandKey;
             executionRequest.CommandType = ActionCommandType;
@@ -31,9 +31,9 @@ namespace Brimerel.ICSCommon.Logic.Repository {
             var executionResponse = _tfcsdkFactory.GetDeviceConnectClientSSO(userPrincipalId).ExecuteRemoteCommand(deviceId, executionRequest);
  
             if(string.IsNullOrEmpty(executionResponse.CommandExecutionId)) {
-                sasSegmentResponse.ErrorMessage = "No response received";
+                commandResponse.ErrorMessage = "No response received";
             }
-            return sasSegmentResponse;
+            return commandResponse;
         }
     }
 }

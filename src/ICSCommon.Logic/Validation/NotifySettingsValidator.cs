@@ -19,7 +19,7 @@ namespace Brimerel.ICSCommon.Logic.Repository {
             return null;
         }
 
-        public static string ValidateUpdateNotifyEmail(string deviceId, UserNotificationSetting setting, string loggedInUserId, InstSecurityAdapt instSecurityRepository) {
+        public static string ValidateUpdateNotifyEmail(string deviceId, UserNotificationSetting setting, string loggedInUserId, InstSecurityAdapt instSecurity) {
             if(!DeviceIdFormat.IsCorrect(deviceId))
                 return ("DeviceId is invalid" );
             if(setting == null)
@@ -28,12 +28,12 @@ namespace Brimerel.ICSCommon.Logic.Repository {
                 return ("Username is blank" );
             if(setting.Email == null || !Regex.IsMatch(setting.Email,EmailRegex,RegexOptions.IgnoreCase))
                 return ( setting.Email + " is invalid" );
-            if(!string.Equals(loggedInUserId, setting.Email, StringComparison.OrdinalIgnoreCase) && !IsAdmin(deviceId, loggedInUserId, instSecurityRepository))
+            if(!string.Equals(loggedInUserId, setting.Email, StringComparison.OrdinalIgnoreCase) && !IsAdmin(deviceId, loggedInUserId, instSecurity))
                 return ("Insufficient privileges. Only Admin can change others' settings." );
             return null;
         }
-        private static bool IsAdmin(string deviceId, string loggedInUserId, InstSecurityAdapt instSecurityRepository) {
-            var loggedInUser = instSecurityRepository.Users.Where(m => m.UserName.ToLower() == loggedInUserId.ToLower()).FirstOrDefault();
+        private static bool IsAdmin(string deviceId, string loggedInUserId, InstSecurityAdapt instSecurity) {
+            var loggedInUser = instSecurity.Users.Where(m => m.UserName.ToLower() == loggedInUserId.ToLower()).FirstOrDefault();
             return loggedInUser != null && loggedInUser.UserRole == InstIconUserRole.Administrator;
         }
     }

@@ -14,9 +14,9 @@ namespace Brimerel.ICSCommon.Logic.Repository {
             }
 
             if (infoRequest.NotifyEmails != null) {
-                foreach (var r in infoRequest.NotifyEmails) {
-                    if (Regex.IsMatch(r, EmailRegex, RegexOptions.IgnoreCase) == false) { // false means there are no matches
-                        ret.Error = ret.Error + r + " is invalid";
+                foreach (var email in infoRequest.NotifyEmails) {
+                    if (Regex.IsMatch(email, EmailRegex, RegexOptions.IgnoreCase) == false) { // false means there are no matches
+                        ret.Error = ret.Error + email + " is invalid";
                     }
                 }
             }
