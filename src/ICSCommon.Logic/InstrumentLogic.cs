@@ -46,7 +46,7 @@ namespace Brimerel.ICSCommon.Logic.Repository
             }
             sm.Info = InstrumentInfoMapper.ToInstrumentInfoSM(info);
             // if we said we were online and now we are disconnected we'll show disconnected for at least 5 minutes
-            if (sm.Info.StatusSummaryDisplay.Equals("OFFLINE") && (DateTime.UtcNow - info.InstrumentStatusLastUpdated) >= TimeSpan.FromMinutes(5))
+            if (sm.Info.StatusSummaryDisplay.Equals(IconInstrumentStatus.OFFLINE) && (DateTime.UtcNow - info.InstrumentStatusLastUpdated) >= TimeSpan.FromMinutes(5))
             {
                 sm.Info.InstrumentStatusLastUpdated = sm.Info.InstrumentStatusLastUpdated.AddMinutes(5);
             }

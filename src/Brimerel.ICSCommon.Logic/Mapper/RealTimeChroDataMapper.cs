@@ -49,9 +49,8 @@ namespace Brimerel.ICSCommon.Logic.Mapper
                 ScanFilter = data.ScanFilter
             };
 
-            var points = data.Points;
-            dto.Times = new List<float>(points?.Count() ?? 0);
-            dto.Intensities = new List<float>(points?.Count() ?? 0);
+            dto.Times = new List<float>(data.Points?.Count ?? 0);
+            dto.Intensities = new List<float>(data.Points?.Count ?? 0);
             if (data.Points != null)
             {
                 foreach (var point in data.Points)

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace Brimerel.ICSCommon.Logic.Scheduler
 {
     //This wrapper provides simple services for requesting offline/background mongodb jobs.
-    //Is also sending requests to the hangifire job scheduler.
+    //Is also sending requests to the Hangfire job scheduler.
 
     /// <summary>
     /// Execute scheduled offline/background jobs.

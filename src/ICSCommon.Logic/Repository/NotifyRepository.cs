@@ -30,9 +30,7 @@ namespace Brimerel.ICSCommon.Logic.Repository {
         }
 
         public InstrumentNotifySettingsSM GetNotifySettingDetail(string deviceId) {
-            InstrumentNotifySettings notifySettingEntry = null;
-
-            notifySettingEntry = _notifySettingsDal.GetNotifySettingsByDeviceId(deviceId);
+            InstrumentNotifySettings notifySettingEntry = _notifySettingsDal.GetNotifySettingsByDeviceId(deviceId);
 
             if (notifySettingEntry == null) return null;
 
@@ -48,16 +46,13 @@ namespace Brimerel.ICSCommon.Logic.Repository {
                         notifySettingsList.Add(NotifySettingMapper.ToUserNotificationSettingSM(notifySettingEntry.Settings[i], emailSubscription.Result.Status));
                     }
                 } catch (Exception) {
-                    TFC.SDK.NM.Model.UserEmailSubscriptionResponse emailSubscription = new TFC.SDK.NM.Model.UserEmailSubscriptionResponse();
-                    emailSubscription.EmailAddress = notifySettingEntry.Settings[i].Email;
-                    emailSubscription.Status = new bool?();
-                    notifySettingsList.Add(NotifySettingMapper.ToUserNotificationSettingSM(notifySettingEntry.Settings[i], emailSubscription.Status));
+                    notifySettingsList.Add(NotifySettingMapper.ToUserNotificationSettingSM(notifySettingEntry.Settings[i], null));
                 }
             }
 
             InstrumentNotifySettingsSM notifySettings = NotifySettingMapper.ToNotifySettingSM(notifySettingEntry, notifySettingsList);
-            var instSecurityRepository = _securityRepository.GetInstSecurityFromMongoDbByDeviceId(deviceId);
-            NotifySettingMapper.IsAdmin(notifySettings, instSecurityRepository);
+            var instSecurity = _securityRepository.GetInstSecurityFromMongoDbByDeviceId(deviceId);
+            NotifySettingMapper.IsAdmin(notifySettings, instSecurity);
             return notifySettings;
         }
 
@@ -87,11 +82,11 @@ namespace Brimerel.ICSCommon.Logic.Repository {
 
         public bool UpdateNotifySettings(string deviceId, UserNotificationSetting setting) {
             if(string.IsNullOrEmpty(setting.PrincipalId)) {
-                var response = _tfcSdkClient.GetAMPClientSystem();
-                if(response != null) {
-                    Task<TFC.SDK.AMP.Model.UserDetailsResponse> request = response.GetUserDetailsByNameAsync(setting.Email);
-                    if(request.Result != null) {
-                        setting.PrincipalId = request.Result.PrincipalId;
+                var ampClient = _tfcSdkClient.GetAMPClientSystem();
+                if(ampClient != null) {
+                    Task<TFC.SDK.AMP.Model.UserDetailsResponse> response = ampClient.GetUserDetailsByNameAsync(setting.Email);
+                    if(response.Result != null) {
+                        setting.PrincipalId = response.Result.PrincipalId;
                     }
                 }
             }

@@ -48,8 +48,6 @@ namespace TFC.SDK.NM.Model
 
     public class UserEmailSubscriptionResponse
     {
-        public string EmailAddress { get; set; }
-
         public bool? Status { get; set; }
     }
 }

@@ -67,7 +67,6 @@ namespace TFC.SDK.NM
             }
 
             UserEmailSubscriptionResponse response = new UserEmailSubscriptionResponse();
-            response.EmailAddress = user.Username;
             response.Status = NotificationOutbox.IsUnsubscribed(principalId);
             return Task.FromResult(response);
         }
